@@ -12,7 +12,7 @@ namespace Talvilio.Windows
 	internal static class DiscordManager
 	{
 		private const string AppId = "YOUR_DISCORD_APP_ID";
-		private const string GameUrl = "https://game.example/";
+		internal const string GameUrl = "https://game.example/";
 
 		/// <summary>Large image asset key</summary>
 		private const string ImgKey = "avatar";
