@@ -48,23 +48,20 @@ namespace DiscordIpc
 		{
 			while (!_stopped)
 			{
-				try
+				using (var pipe = new NamedPipeServerStream(_path, PipeDirection.InOut, 1))
 				{
-					using (var pipe = new NamedPipeServerStream(_path, PipeDirection.InOut, 1))
+					_pipe = pipe;
+					try
 					{
-						_pipe = pipe;
 						pipe.WaitForConnection();
 						Serve(pipe);
 					}
+					catch (Exception ex) when (!_stopped) { _output.WriteLine("connection lost: " + ex.Message); }
+					catch (Exception) { }
 				}
-				catch (Exception) when (_stopped) { }
-				catch (Exception ex) { _output.WriteLine("connection lost: " + ex.Message); }
-				finally
-				{
-					_pipe = null;
-					// Discord clears the presence when its client goes away.
-					SetActivity(null);
-				}
+				_pipe = null;
+				// Discord clears the presence when its client goes away.
+				SetActivity(null);
 			}
 		}
 
