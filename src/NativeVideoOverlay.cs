@@ -62,6 +62,8 @@ namespace Talvilio.Windows
 
 		/// <summary>Area do buraco (botao) recortado na regiao do host.</summary>
 		Rectangle _holeAt = Rectangle.Empty;
+		/// <summary>Tamanho do host quando a regiao atual foi montada.</summary>
+		Size _regionSize = Size.Empty;
 
 		public NativeVideoOverlay(Form form, ChromiumWebBrowser browser, WinFormsCtrl hud)
 		{
@@ -502,11 +504,12 @@ namespace Talvilio.Windows
 					return;
 				}
 
-				// When the hole has not moved, the current region is kept rather than rebuilt on
-				// every report.
-				if (_holeAt == hole && _host.Region != null) return; // nada mudou
+				// When neither the hole nor the host's size has changed, the current region is kept
+				// rather than rebuilt on every report.
+				if (_holeAt == hole && _regionSize == visible.Size && _host.Region != null) return; // nada mudou
 
 				_holeAt = hole;
+				_regionSize = visible.Size;
 				Region r = new Region(visible);
 				r.Exclude(hole);
 				Region old2 = _host.Region;
