@@ -143,7 +143,7 @@ namespace Talvilio.Windows
 			{
 				if (_disposed || _form.IsDisposed) return;
 				// After Dispose, actions are dropped silently, including download completions.
-				if (_form.InvokeRequired) _form.BeginInvoke((Delegate)action);
+				if (_form.InvokeRequired) _form.BeginInvoke(action);
 				else action();
 			}
 			catch { }
@@ -332,10 +332,9 @@ namespace Talvilio.Windows
 			unchecked
 			{
 				int h = 17;
-				string s = uri.AbsoluteUri;
 				// The hash covers AbsoluteUri, query included, and wraps on overflow. Masking the
 				// sign bit keeps it non-negative, and "x8" pads it to eight hex digits.
-				foreach (char c in s) h = h * 31 + c;
+				foreach (char c in uri.AbsoluteUri) h = h * 31 + c;
 				return Path.Combine(dir, (h & int.MaxValue).ToString("x8", CultureInfo.InvariantCulture) + ext);
 			}
 		}
