@@ -511,10 +511,10 @@ namespace Talvilio.Windows
 				_regionSize = visible.Size;
 				Region r = new Region(visible);
 				r.Exclude(hole);
-				Region old2 = _host.Region;
+				Region previous = _host.Region;
 				_host.Region = r;
 				// The previous region is disposed only after the new one is assigned.
-				if (old2 != null) old2.Dispose();
+				if (previous != null) previous.Dispose();
 			}
 			catch (Exception ex) { Log("regiao: " + ex.Message); }
 		}
